@@ -53,20 +53,20 @@ namespace JsonServiceParser
                             IDictionary dataResultDictionary = new Dictionary<string, string>();
                             foreach (DictionaryEntry entry in (IDictionary)resultValueDictionary["data"])
                             {
-                                if (entry.Value.GetType().ToString() == "System.Collections.Generic.List`1[System.Object]")
+                                if (entry.Value?.GetType().ToString() == "System.Collections.Generic.List`1[System.Object]")
                                 {
                                     List<object> listOfText = (List<object>)entry.Value;
                                     string resultText = string.Empty;
                                     foreach (object key in listOfText)
                                     {
-                                        resultText = resultText + key.ToString() + "##";
+                                        resultText = resultText + Convert.ToString(key) + "##";
                                     }
                                     dataResultDictionary.Add(entry.Key,resultText.TrimStart('#').TrimEnd('#'));
 
                                 }
                                 else
                                 {
-                                    dataResultDictionary.Add(entry.Key, entry.Value.ToString());
+                                    dataResultDictionary.Add(entry.Key, Convert.ToString(entry.Value));
                                 }
                             }
                             resultDictionary = dataResultDictionary;
@@ -86,7 +86,7 @@ namespace JsonServiceParser
                 //Transferring all values in the dictionary to key value pair.
                 foreach (DictionaryEntry dictionaryEntry in resultDictionary)
                 {
-                    finalStringDictionary.Add(dictionaryEntry.Key.ToString(), dictionaryEntry.Value.ToString());
+                    finalStringDictionary.Add(dictionaryEntry.Key.ToString(), Convert.ToString(dictionaryEntry.Value));
                 }
                 return finalStringDictionary;
             }
@@ -136,21 +136,21 @@ namespace JsonServiceParser
                             IDictionary dataResultDictionary = new Dictionary<string, string>();
                             foreach (DictionaryEntry entry in (IDictionary)resultValueDictionary["data"])
                             {
-                                if (entry.Value.GetType().ToString() == "System.Collections.Generic.List`1[System.Object]")
+                                if (entry.Value?.GetType().ToString() == "System.Collections.Generic.List`1[System.Object]")
                                 {
 
                                     List<object> listOfText = (List<object>)entry.Value;
                                     string resultText = string.Empty;
                                     foreach (object key in listOfText)
                                     {
-                                        resultText = resultText + key.ToString() + "##";
+                                        resultText = resultText + Convert.ToString(key) + "##";
                                     }
                                     dataResultDictionary.Add(entry.Key, resultText.TrimStart('#').TrimEnd('#'));
 
                                 }
                                 else
                                 {
-                                    dataResultDictionary.Add(entry.Key, entry.Value.ToString());
+                                    dataResultDictionary.Add(entry.Key, Convert.ToString(entry.Value));
                                 }
                             }
                             resultDictionary = dataResultDictionary;
@@ -170,7 +170,7 @@ namespace JsonServiceParser
                 //Transferring all values in the dictionary to key value pair.
                 foreach (DictionaryEntry dictionaryEntry in resultDictionary)
                 {
-                    finalStringDictionary.Add(dictionaryEntry.Key.ToString(), dictionaryEntry.Value.ToString());
+                    finalStringDictionary.Add(dictionaryEntry.Key.ToString(), Convert.ToString(dictionaryEntry.Value));
                 }
                 return finalStringDictionary;
             }
@@ -209,20 +209,20 @@ namespace JsonServiceParser
                         IDictionary dataResultDictionary = new Dictionary<string, string>();
                         foreach (DictionaryEntry entry in (IDictionary)resultValueDictionary["data"])
                         {
-                            if (entry.Value.GetType().ToString() == "System.Collections.Generic.List`1[System.Object]")
+                            if (entry.Value?.GetType().ToString() == "System.Collections.Generic.List`1[System.Object]")
                             {
                                 List<object> listOfText = (List<object>)entry.Value;
                                 string resultText = string.Empty;
                                 foreach (object key in listOfText)
                                 {
-                                    resultText = resultText + key.ToString() + "##";
+                                    resultText = resultText + Convert.ToString(key) + "##";
                                 }
                                 dataResultDictionary.Add(entry.Key, resultText.TrimStart('#').TrimEnd('#'));
 
                             }
                             else
                             {
-                                dataResultDictionary.Add(entry.Key, entry.Value.ToString());
+                                dataResultDictionary.Add(entry.Key, Convert.ToString(entry.Value));
                             }
                         }
                         resultDictionary = dataResultDictionary;
@@ -242,7 +242,7 @@ namespace JsonServiceParser
             //Transferring all values in the dictionary to key value pair.
             foreach (DictionaryEntry dictionaryEntry in resultDictionary)
             {
-                finalStringDictionary.Add(dictionaryEntry.Key.ToString(), dictionaryEntry.Value.ToString());
+                finalStringDictionary.Add(dictionaryEntry.Key.ToString(), Convert.ToString(dictionaryEntry.Value));
             }
             return finalStringDictionary;
         }

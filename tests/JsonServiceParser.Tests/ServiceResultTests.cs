@@ -10,17 +10,20 @@ namespace JsonServiceParser.Tests
 {
     public class ServiceResultTests
     {
-        private const string DataJson = "{\"app\":{\"result\":{\"data\":{\"name\":\"Ann\",\"age\":30,\"tags\":[\"a\",\"b\",\"c\"]}}}}";
+        private const string DataJson = "{\"app\":{\"result\":{\"data\":{\"name\":\"Ann\",\"age\":30,\"tags\":[\"a\",\"b\",\"c\"],\"note\":null,\"gaps\":[null]}}}}";
+        private const string PlainJson = "{\"status\":\"ok\",\"count\":2,\"note\":null}";
 
         [Fact]
         public void PostData_FlattensDataAndJoinsArrays()
         {
             IDictionary<string, string> result = ServiceResult.PostData(DataJson);
 
-            Assert.Equal(3, result.Count);
+            Assert.Equal(5, result.Count);
             Assert.Equal("Ann", result["name"]);
             Assert.Equal("30", result["age"]);
             Assert.Equal("a##b##c", result["tags"]);
+            Assert.Equal("", result["note"]);
+            Assert.Equal("", result["gaps"]);
         }
 
         [Fact]
@@ -28,18 +31,20 @@ namespace JsonServiceParser.Tests
         {
             IDictionary<string, string> error = ServiceResult.PostData(
                 "{\"app\":{\"result\":{\"data\":{\"name\":\"Ann\"},\"error\":{\"code\":404,\"text\":\"not found\"}}}}");
-            IDictionary<string, string> plain = ServiceResult.PostData("{\"status\":\"ok\",\"count\":2}");
+            IDictionary<string, string> plain = ServiceResult.PostData(PlainJson);
 
             Assert.Equal(new Dictionary<string, string> { { "code", "404" }, { "text", "not found" } }, error);
-            Assert.Equal(new Dictionary<string, string> { { "status", "ok" }, { "count", "2" } }, plain);
+            Assert.Equal(new Dictionary<string, string> { { "status", "ok" }, { "count", "2" }, { "note", "" } }, plain);
         }
 
         [Fact]
         public void GetData_ReadsServedJson_AndGivesMessageForFailingUrl()
         {
             using (Server server = new Server(DataJson, 0))
+            using (Server plain = new Server(PlainJson, 0))
             {
                 Assert.Equal("a##b##c", ServiceResult.GetData(server.Url)["tags"]);
+                Assert.Equal("", ServiceResult.GetData(plain.Url)["note"]);
 
                 IDictionary<string, string> failed = ServiceResult.GetData(server.Url + "missing");
                 Assert.Contains("404", Assert.Single(failed, pair => pair.Key == "message").Value);
@@ -50,8 +55,10 @@ namespace JsonServiceParser.Tests
         public void GetData_WithTimeout_ReadsServedJson_AndGivesMessageWhenSlower()
         {
             using (Server server = new Server(DataJson, 1000))
+            using (Server plain = new Server(PlainJson, 0))
             {
                 Assert.Equal("Ann", ServiceResult.GetData(server.Url, 10000)["name"]);
+                Assert.Equal("", ServiceResult.GetData(plain.Url, 10000)["note"]);
 
                 IDictionary<string, string> slow = ServiceResult.GetData(server.Url, 200);
                 Assert.Contains("timed out", Assert.Single(slow, pair => pair.Key == "message").Value);
