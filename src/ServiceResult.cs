@@ -93,7 +93,7 @@ namespace JsonServiceParser
             catch (Exception exception)
             {
                 Dictionary<string, string> exceptionDictionary = new Dictionary<string, string>();
-                exceptionDictionary.Add("message", exception.Message.ToString());
+                exceptionDictionary.Add("message", exception.Message);
                 return exceptionDictionary;
             }
         }
@@ -177,7 +177,7 @@ namespace JsonServiceParser
             catch (Exception exception)
             {
                 Dictionary<string, string> exceptionDictionary = new Dictionary<string, string>();
-                exceptionDictionary.Add("message", exception.Message.ToString());
+                exceptionDictionary.Add("message", exception.Message);
                 return exceptionDictionary;
             }
         }
