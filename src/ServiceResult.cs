@@ -57,9 +57,9 @@ namespace JsonServiceParser
                                 {
                                     List<object> listOfText = (List<object>)entry.Value;
                                     string resultText = string.Empty;
-                                    foreach (object key in listOfText)
+                                    foreach (object item in listOfText)
                                     {
-                                        resultText = resultText + Convert.ToString(key) + "##";
+                                        resultText = resultText + Convert.ToString(item) + "##";
                                     }
                                     dataResultDictionary.Add(entry.Key,resultText.TrimStart('#').TrimEnd('#'));
 
@@ -141,9 +141,9 @@ namespace JsonServiceParser
 
                                     List<object> listOfText = (List<object>)entry.Value;
                                     string resultText = string.Empty;
-                                    foreach (object key in listOfText)
+                                    foreach (object item in listOfText)
                                     {
-                                        resultText = resultText + Convert.ToString(key) + "##";
+                                        resultText = resultText + Convert.ToString(item) + "##";
                                     }
                                     dataResultDictionary.Add(entry.Key, resultText.TrimStart('#').TrimEnd('#'));
 
@@ -213,9 +213,9 @@ namespace JsonServiceParser
                             {
                                 List<object> listOfText = (List<object>)entry.Value;
                                 string resultText = string.Empty;
-                                foreach (object key in listOfText)
+                                foreach (object item in listOfText)
                                 {
-                                    resultText = resultText + Convert.ToString(key) + "##";
+                                    resultText = resultText + Convert.ToString(item) + "##";
                                 }
                                 dataResultDictionary.Add(entry.Key, resultText.TrimStart('#').TrimEnd('#'));
 
